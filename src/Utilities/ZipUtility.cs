@@ -1,0 +1,18 @@
+using System;
+using Shell32;
+
+namespace CloudConnector.Utilities {
+    public static class ZipUtility {
+        public static void UnpackZipFile(string zipFile, string unpackFolder) {
+            var ut = (IShellDispatch4)Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
+            var unpackFile = ut.NameSpace(zipFile);
+            var unpackPath = ut.NameSpace(unpackFolder);
+            var sourceFiles = unpackFile.Items();
+            //&H14& overwrite files
+            unpackPath.CopyHere(sourceFiles, 0x14);
+        }
+
+
+
+    }
+}
