@@ -124,7 +124,7 @@ namespace CloudConnector
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuataRenCloud");
         }
 
-        public Boolean LaunchModule(ClientModuleIdentifier identifier, String additionalCmdArgs)
+        public Boolean LaunchModule(ClientModuleIdentifier identifier, String additionalCmdArgs = null)
         {
             try
             {

@@ -112,8 +112,6 @@ namespace CloudConnector.Controls
             InitializeComponent();
             // Set before any click, so only a button handler can replace this code.
             MessageBoxResult = WindowClosed;
-            // Bindings in the markup resolve against this window's own properties.
-            DataContext = this;
         }
 
         private void FirstButton_OnClick(object sender, RoutedEventArgs e)
@@ -136,13 +134,14 @@ namespace CloudConnector.Controls
 
         /// <summary>
         /// Blocks until the window closes and returns 0, 1 or 2 for the clicked button, or -1 when
-        /// it was closed otherwise. A null or empty content marks the second or third button as
-        /// empty. The box is owned by the main window, centered on it and kept topmost.
+        /// it was closed otherwise. A null first content shows GeneralStrings.Ok, and a null or empty
+        /// content marks the second or third button as empty. The box is owned by the main window,
+        /// centered on it and kept topmost.
         /// </summary>
         public static int Show(
             string message,
             string caption,
-            string firstButtonContent,
+            string firstButtonContent = null,
             string secondButtonContent = null,
             string thirdButtonContent = null)
         {
@@ -150,7 +149,7 @@ namespace CloudConnector.Controls
             {
                 Title = caption,
                 Message = message,
-                FirstButtonContent = firstButtonContent,
+                FirstButtonContent = firstButtonContent ?? GeneralStrings.Ok,
                 SecondButtonContent = secondButtonContent,
                 ThirdButtonContent = thirdButtonContent,
                 Owner = Application.Current.MainWindow,
@@ -194,6 +193,9 @@ namespace CloudConnector.Controls
                 box.ThirdButtonBackgroundColor = SelectionBlue100PercentColor;
             }
 
+            // Bindings in the markup resolve against this window's own properties. Set last, so they
+            // read the contents set above, which are plain properties that raise no change.
+            box.DataContext = box;
             box.ShowDialog();
             return box.MessageBoxResult;
         }

@@ -9,7 +9,6 @@ namespace CloudConnector.Controls
 
     using CloudConnector.Controls.Utilities;
     using CloudConnector.Utilities;
-    using CloudConnector.Utilities.Validation;
 
     /// <summary>
     /// Templated control that wraps the template's PART_PasswordBox. It shows a placeholder adorner

@@ -41,7 +41,7 @@ namespace CloudConnector.Domain {
                 if (Identifier == ClientModuleIdentifier.Scheduler) {
                     return GeneralStrings.Scheduler;
                 }
-                if (Identifier == ClientModuleIdentifier.QuatarenY) {
+                if (Identifier == ClientModuleIdentifier.QuataRenY) {
                     return "QuataRen Y";
                 }
                 return string.Empty;

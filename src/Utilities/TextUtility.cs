@@ -25,7 +25,7 @@ namespace CloudConnector.Utilities {
         /// <returns>
         /// Content + System.Environment.NewLine + toAppend or the non-<c>null</c> value
         /// </returns>
-        public static string AppendLine(string content, string toAppend) {
+        public static string AppendLine(this string content, string toAppend) {
             if (content == null && toAppend == null) {
                 return null;
             }

@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace CloudConnector.Controls
+{
+    public class EDButton : Button
+    {
+    }
+}
