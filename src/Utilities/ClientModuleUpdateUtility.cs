@@ -27,6 +27,8 @@ namespace CloudConnector.Utilities
         {
             var updatedClientModules = new List<Module>();
             var clientModuleIdentifiers = GetNormalClientModuleIdentifiers();
+            // The payment terminal manager is installed and updated with the others, but not listed.
+            clientModuleIdentifiers.Add(ClientModuleIdentifier.CloudPaymentTerminalManager);
             var result = FindUpdateServiceUtility.GetBranchUserNameAndCloudServerUrl(pathToClientCertificate);
             var userName = result.Item1;
             var updateServiceUrl = result.Item2;

@@ -30,7 +30,14 @@ namespace CloudConnector.Utilities
                     }
                     // The action runs while the lock is held, so it must not wait on another
                     // holder of the same name.
-                    return actionToExecute.Invoke();
+                    try
+                    {
+                        return actionToExecute.Invoke();
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
+                    }
                 }
             }
             catch (Exception e)
