@@ -1,9 +1,6 @@
 using System.Windows;
 using CloudConnector.Utilities;
 
-// Themes/Generic.xaml holds the templates of the controls that override DefaultStyleKey.
-[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
-
 namespace CloudConnector
 {
     /// <summary>
