@@ -204,6 +204,7 @@ namespace CloudConnector.Utilities {
             if (Math.Abs(amountToFormat) < 0.01) {
                 return "0";
             }
+            amountToFormat = Math.Round(amountToFormat, 2, MidpointRounding.AwayFromZero);
             var decimals = amountToFormat % 1;
             var formattedDecimals = string.Empty;
             if (Math.Abs(decimals) >= 0.01) {
@@ -219,7 +220,10 @@ namespace CloudConnector.Utilities {
                 floor = (long)Math.Ceiling(amountToFormat);
             }
 
-            var formattedMainComponent = floor.ToString("#", SwissGermanCulture);
+            var formattedMainComponent = floor.ToString("0", SwissGermanCulture);
+            if (floor == 0 && amountToFormat < 0) {
+                formattedMainComponent = "-" + formattedMainComponent;
+            }
             var sb = new StringBuilder();
             var result = formattedMainComponent.Reverse().ToList();
             for (var counter = 0; counter < formattedMainComponent.Count(); counter++) {

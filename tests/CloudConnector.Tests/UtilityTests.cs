@@ -74,6 +74,9 @@ namespace CloudConnector.Tests
             Assert.Equal("-1'234.25", TextUtility.FormatAsCurrency(-1234.25));
             Assert.Equal("-123.50", TextUtility.FormatAsCurrency(-123.5));
             Assert.Equal("0", TextUtility.FormatAsCurrency(0.001));
+            Assert.Equal("0.50", TextUtility.FormatAsCurrency(0.5));
+            Assert.Equal("-0.50", TextUtility.FormatAsCurrency(-0.5));
+            Assert.Equal("6", TextUtility.FormatAsCurrency(5.999));
 
             Assert.Equal("079 456 45 45", TextUtility.FormatTelefoneNumberForDisplay("079-4564545"));
             Assert.Equal("+41 79 456", TextUtility.FormatTelefoneNumberForDisplay("+41 79 456"));
