@@ -58,7 +58,10 @@ namespace CloudConnector.Controls
                 typeof(EDPasswordBox),
                 new FrameworkPropertyMetadata(
                     null,
-                    OnPasswordPropertyChanged));
+                    OnPasswordPropertyChanged)
+                {
+                    BindsTwoWayByDefault = true
+                });
 
         internal static readonly DependencyProperty IsDefaultProperty = DependencyProperty.Register(
             "IsDefault",
@@ -177,7 +180,7 @@ namespace CloudConnector.Controls
             var control = sender as EDPasswordBox;
             if (control != null && control.PlaceholderTextBox != null)
             {
-                control.PlaceholderTextBox.IsValidationError = true;
+                control.PlaceholderTextBox.IsValidationError = (bool)args.NewValue;
             }
         }
 
@@ -291,6 +294,7 @@ namespace CloudConnector.Controls
 
         private void PasswordBoxLostFocus(object sender, RoutedEventArgs args)
         {
+            RemoveWatermark();
             AddWatermark();
         }
 

@@ -275,11 +275,11 @@ namespace CloudConnector.Controls
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(EDTextBox),
               new FrameworkPropertyMetadata(typeof(EDTextBox)));
-            // Text binds one-way by default here and pushes to the source on every keystroke
-            // rather than on lost focus.
+            // Text binds two-way by default, as in TextBox, and pushes to the source on every
+            // keystroke rather than on lost focus.
             TextProperty.OverrideMetadata(typeof(EDTextBox), new FrameworkPropertyMetadata
             {
-                BindsTwoWayByDefault = false,
+                BindsTwoWayByDefault = true,
                 Journal = true,
                 DefaultUpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
             });
