@@ -72,7 +72,7 @@ namespace CloudConnector.Utilities {
             var message = result.Item2;
             if (!string.IsNullOrEmpty(message)) {
                 EDMessageBox.Show(message, GeneralStrings.Error, GeneralStrings.Ok);
-                return EnterSmsCodeAndInstallCertificate(adapter, branchId, smsCodeId, userName, obfuscatedPassword, pathToClientCertificateFolder, isDemoServer);
+                return EnterSmsCodeAndInstallCertificate(adapter, branchId, smsCodeId, userName, obfuscatedPassword, pathToClientCertificateFolder, false);
             }
             var certificateFileName = string.Format("{0}_{1}.pfx", CloudClientCertificateRootName, userName);
             if (!Directory.Exists(pathToClientCertificateFolder)) {
