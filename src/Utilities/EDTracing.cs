@@ -162,7 +162,7 @@ namespace CloudConnector.Utilities
                 trace = trace.Replace(' ', '_');
                 if (!trace.EndsWith("\\"))
                 {
-                    trace = traceFolder + "\\";
+                    trace = trace + "\\";
                 }
 
                 ModifyTracingParameters(trace + traceFileName, TracingLevel.Information);
@@ -306,13 +306,13 @@ namespace CloudConnector.Utilities
                     this.Writer.Close();
                     // Reopening with append set to false truncates the file, which empties it
                     // after the copy to the old file.
-                    this.Writer = new StreamWriter(fullPathToTraceFile, false);
+                    this.Writer = new StreamWriter(fullPathToTraceFile, false) { AutoFlush = true };
                 }
                 catch (Exception)
                 {
                     // If the original file cannot be reopened, writing continues in a new file in
                     // the same folder, e.g. "trace.txt" becomes "<guid>_trace.txt".
-                    this.Writer = new StreamWriter(this.GetUniqueTraceFileName(fullPathToTraceFile));
+                    this.Writer = new StreamWriter(this.GetUniqueTraceFileName(fullPathToTraceFile)) { AutoFlush = true };
                 }
             }
 
@@ -416,10 +416,10 @@ namespace CloudConnector.Utilities
             private StackFrame GetCallerStackFrame(StackTrace trace)
             {
                 StackFrame stackFrame = null;
-                // Frame indexes count from this listener's TraceEvent. Depth 3 is preferred, with
-                // a fallback to shallower frames on a short stack. Returns null only if frames 1
-                // to 3 are all missing.
-                for (int i = 3; i >= 1; i--)
+                // Frame indexes count from this listener's TraceEvent. Depth 4, the caller of the
+                // public EDTracing method, is preferred, with a fallback to shallower frames on a
+                // short stack. Returns null only if frames 1 to 4 are all missing.
+                for (int i = 4; i >= 1; i--)
                 {
                     if (trace.GetFrame(i) != null)
                     {
