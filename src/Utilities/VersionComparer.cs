@@ -23,6 +23,13 @@ namespace CloudConnector.Utilities {
             foreach (var s in versionToCompareStrings) {
                 versionToCompareParts.Add(Int32.Parse(s));
             }
+            // A missing part counts as 0, so "1.9" is compared as "1.9.0.0".
+            while (versionParts.Count < versionToCompareParts.Count) {
+                versionParts.Add(0);
+            }
+            while (versionToCompareParts.Count < versionParts.Count) {
+                versionToCompareParts.Add(0);
+            }
             if (versionParts.Count == versionToCompareParts.Count) {
                 // Check parts after each other.
                 for (var i = 0; i < versionParts.Count; i++) {

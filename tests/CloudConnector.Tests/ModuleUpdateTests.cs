@@ -37,7 +37,7 @@ namespace CloudConnector.Tests
             Assert.Equal(1, VersionComparer.CompareVersionNumbers("1.9.0.0", "1.10.0.0"));
             Assert.Equal(-1, VersionComparer.CompareVersionNumbers("2.0.0.0", "1.10.0.0"));
             Assert.Equal(0, VersionComparer.CompareVersionNumbers("1.10.0.0", "1.10.0.0"));
-            Assert.Equal(0, VersionComparer.CompareVersionNumbers("1.9", "1.10.0.0"));
+            Assert.Equal(1, VersionComparer.CompareVersionNumbers("1.9", "1.10.0.0"));
         }
     }
 }
