@@ -458,20 +458,22 @@ namespace CloudConnector
                     String.Format("{0}.exe", ClientModuleIdentifier.CloudConnector.ToString()));
                 EDTracing.TraceInformation("Adding CloudPaymentTerminalManager at: {0} with arguments: StartCloudPaymentTerminalManager to autostart", pathToExe);
                 const String runKeyString = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-                var runKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(runKeyString, true);
-                if (runKey == null)
+                using (var runKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(runKeyString, true))
                 {
-                    // Without the Run key, nothing is registered and no error is traced.
-                    return;
-                }
-                var valueName = Cptm;
-                var value = String.Format("{0} {1}", pathToExe, "StartCloudPaymentTerminalManager");
-                var currentRegyValue = runKey.GetValue(valueName);
-                // Writes the Run value only when it is missing or differs, so repeated calls leave
-                // the registry unchanged.
-                if (currentRegyValue == null || currentRegyValue.ToString() != value)
-                {
-                    runKey.SetValue(valueName, value);   
+                    if (runKey == null)
+                    {
+                        // Without the Run key, nothing is registered and no error is traced.
+                        return;
+                    }
+                    var valueName = Cptm;
+                    var value = String.Format("\"{0}\" {1}", pathToExe, "StartCloudPaymentTerminalManager");
+                    var currentRegyValue = runKey.GetValue(valueName);
+                    // Writes the Run value only when it is missing or differs, so repeated calls leave
+                    // the registry unchanged.
+                    if (currentRegyValue == null || currentRegyValue.ToString() != value)
+                    {
+                        runKey.SetValue(valueName, value);   
+                    }
                 }
             }
             catch (Exception exception)

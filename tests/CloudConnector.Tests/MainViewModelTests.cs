@@ -91,7 +91,7 @@ namespace CloudConnector.Tests
 
                     using (var runKey = Registry.CurrentUser.OpenSubKey(RunKey))
                     {
-                        Assert.Equal(Path.Combine(folder.CloudFolder, "CloudConnector", "CloudConnector.exe") + " StartCloudPaymentTerminalManager",
+                        Assert.Equal("\"" + Path.Combine(folder.CloudFolder, "CloudConnector", "CloudConnector.exe") + "\" StartCloudPaymentTerminalManager",
                             runKey.GetValue("CloudPaymentTerminalManager"));
                     }
                 }
