@@ -54,13 +54,15 @@ namespace CloudConnector.Utilities
         {
             try
             {
-                var ping = new Ping();
-                var pingReply = ping.Send(new IPAddress(new byte[] {8, 8, 8, 8}), 2*1000);
-                if (pingReply == null)
+                using (var ping = new Ping())
                 {
-                    return false;
+                    var pingReply = ping.Send(new IPAddress(new byte[] {8, 8, 8, 8}), 2*1000);
+                    if (pingReply == null)
+                    {
+                        return false;
+                    }
+                    return pingReply.Status == IPStatus.Success;
                 }
-                return pingReply.Status == IPStatus.Success;
             }
             catch (Exception exception)
             {

@@ -179,7 +179,7 @@ namespace CloudConnector.Utilities
                                                       {
                                                           StartInfo = new ProcessStartInfo(runningExePath)
                                                                       {
-                                                                          Arguments = Environment.CommandLine,
+                                                                          Arguments = string.Join(" ", Environment.GetCommandLineArgs().Skip(1).Select(a => string.Format("\"{0}\"", a))),
                                                                           UseShellExecute = false
                                                                       }
                                                       })

@@ -53,7 +53,7 @@ namespace CloudConnector.Utilities {
             if (emailAddress == null || emailAddress.EndsWith(".")) {
                 return false;
             }
-            return Regex.IsMatch(emailAddress.ToUpperInvariant(), @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+            return Regex.IsMatch(emailAddress.ToUpperInvariant(), @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
         }
 
 
@@ -68,7 +68,7 @@ namespace CloudConnector.Utilities {
         /// <c>true</c> if <paramref name="smsTextToCheck"/> contains only valid characters
         /// </returns>
         public static bool AreAllCharsInStandardSmsCharset(string smsTextToCheck) {
-            var validGsm7Standard = new Regex("^[@£$¥èéùìòÇØøÅå_ÆæßÉ!\"#%&'()*+,\\-./0123456789:;<=>? ¡ABCDEFGHIJKLMNOPQRSTUVWXYZÄÖÑÜ§¿abcdefghijklmnopqrstuvwxyzäöñüà^{}\\[~\\]|€]+$");
+            var validGsm7Standard = new Regex("^[@£$¥èéùìòÇ\nØø\rÅå_ÆæßÉ!\"#%&'()*+,\\-./0123456789:;<=>? ¡ABCDEFGHIJKLMNOPQRSTUVWXYZÄÖÑÜ§¿abcdefghijklmnopqrstuvwxyzäöñüà^{}\\[~\\]|€]+$");
             return validGsm7Standard.IsMatch(smsTextToCheck);
         }
 
