@@ -30,18 +30,14 @@ namespace CloudConnector.Utilities {
             while (versionToCompareParts.Count < versionParts.Count) {
                 versionToCompareParts.Add(0);
             }
-            if (versionParts.Count == versionToCompareParts.Count) {
-                // Check parts after each other.
-                for (var i = 0; i < versionParts.Count; i++) {
-                    if (versionToCompareParts[i] > versionParts[i]) {
-                        return 1;
-                    }
-                    if (versionToCompareParts[i] < versionParts[i]) {
-                        return -1;
-                    }
+            // Check parts after each other.
+            for (var i = 0; i < versionParts.Count; i++) {
+                if (versionToCompareParts[i] > versionParts[i]) {
+                    return 1;
                 }
-            } else {
-                return 0;
+                if (versionToCompareParts[i] < versionParts[i]) {
+                    return -1;
+                }
             }
             /* parts are the same */
             return 0;
