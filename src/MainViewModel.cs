@@ -367,13 +367,13 @@ namespace CloudConnector
             shortcut.Save();
         }
 
-        private static Byte[] ChangeQuataRenYIconColor(Byte[]iconBytes, Int32 colorAsint)
+        private static Byte[] ChangeQuataRenYIconColor(Byte[]iconBytes, Int32 colorAsInt)
         {
             // Unpacks the partner colour as ARGB. For example, -13408615 (0xFF336699) gives A=255,
             // R=0x33, G=0x66, B=0x99. Alpha is decoded but never written to a pixel.
-            var colorFromIntARGB = Color.FromArgb((Byte)((colorAsint >> 0x18) & 0xff), (Byte)((colorAsint >> 0x10) & 0xff), (Byte)((colorAsint >> 8) & 0xff), (Byte)(colorAsint & 0xff));
+            var colorFromIntARGB = Color.FromArgb((colorAsInt >> 0x18) & 0xff, (colorAsInt >> 0x10) & 0xff, (colorAsInt >> 8) & 0xff, colorAsInt & 0xff);
             var changedIconBytes = iconBytes.ToArray();
-            var blueFromQuataRenYIcon = Color.FromArgb(0x96, 0xb0, 0x51);
+            var greenFromQuataRenYIcon = Color.FromArgb(0x96, 0xb0, 0x51);
             // ICO header: the image count is the little-endian 16-bit value at bytes 4-5.
             // Directory entries of 16 bytes each start at byte 6.
             var iconImageCount = iconBytes[4] + (256 * iconBytes[5]);
@@ -389,21 +389,21 @@ namespace CloudConnector
                 
                 // Only the low byte of the bitmap header's size field is read, and it is used to
                 // skip that header to reach the pixels.
-                int moffset = iconBytes[addressOfCurrentIcon];
+                int bitmapHeaderSize = iconBytes[addressOfCurrentIcon];
                 // Byte 14 of the bitmap header is the low byte of the bit count. Images below 8
                 // bits per pixel are left unchanged.
                 if (iconBytes[addressOfCurrentIcon + 14] >= 8)
                 {
                 // Pixels are walked as 4-byte B, G, R, A groups up to the end of this image's
                 // data.
-                for (var offsetToPixels = addressOfCurrentIcon + moffset; offsetToPixels + 4 < addressOfCurrentIcon + currentIconSize; offsetToPixels += 4)
+                for (var offsetToPixels = addressOfCurrentIcon + bitmapHeaderSize; offsetToPixels + 4 < addressOfCurrentIcon + currentIconSize; offsetToPixels += 4)
                 {
-                    var deltaR = iconBytes[offsetToPixels + 2];
-                    var deltaG = iconBytes[offsetToPixels + 1];
-                    var deltaB = iconBytes[offsetToPixels + 0];
+                    var red = iconBytes[offsetToPixels + 2];
+                    var green = iconBytes[offsetToPixels + 1];
+                    var blue = iconBytes[offsetToPixels + 0];
                     // Only pixels where green > red > blue are recoloured. All other pixels keep
                     // their original bytes.
-                    if (deltaG <= deltaR || deltaR <= deltaB)
+                    if (green <= red || red <= blue)
                     {
                         continue;
                     }
@@ -411,13 +411,13 @@ namespace CloudConnector
                     // Maps green from 0xb0..0xff onto 0..1, so lighter pixels keep their shading.
                     // For example, G=216 gives (216-176)/79 ≈ 0.506, and the red channel becomes
                     // 0x33 + 0.506*(255-0x33) ≈ 154.
-                    var periodInCycle = ((Double)deltaG - blueFromQuataRenYIcon.G) / (0xff - blueFromQuataRenYIcon.G);
+                    var lightness = ((Double)green - greenFromQuataRenYIcon.G) / (0xff - greenFromQuataRenYIcon.G);
                     // Pixels greener than 0xb0 never reach this line. Darker pixels clamp to 0 and
                     // take the partner colour exactly.
-                    periodInCycle = Math.Max(periodInCycle, 0.0);
-                    var setRed = (Int32)(colorFromIntARGB.R + periodInCycle * (0xff - colorFromIntARGB.R));
-                    var setGreen = (Int32)(colorFromIntARGB.G + periodInCycle * (0xff - colorFromIntARGB.G));
-                    var setBlue = (Int32)(colorFromIntARGB.B + periodInCycle * (0xff - colorFromIntARGB.B));
+                    lightness = Math.Max(lightness, 0.0);
+                    var setRed = (Int32)(colorFromIntARGB.R + lightness * (0xff - colorFromIntARGB.R));
+                    var setGreen = (Int32)(colorFromIntARGB.G + lightness * (0xff - colorFromIntARGB.G));
+                    var setBlue = (Int32)(colorFromIntARGB.B + lightness * (0xff - colorFromIntARGB.B));
                     changedIconBytes[offsetToPixels + 2] = (Byte)setRed;
                     changedIconBytes[offsetToPixels + 1] = (Byte)setGreen;
                     changedIconBytes[offsetToPixels + 0] = (Byte)setBlue;
@@ -465,14 +465,13 @@ namespace CloudConnector
                         // Without the Run key, nothing is registered and no error is traced.
                         return;
                     }
-                    var valueName = Cptm;
                     var value = String.Format("\"{0}\" {1}", pathToExe, "StartCloudPaymentTerminalManager");
-                    var currentRegyValue = runKey.GetValue(valueName);
+                    var currentRegistryValue = runKey.GetValue(Cptm);
                     // Writes the Run value only when it is missing or differs, so repeated calls leave
                     // the registry unchanged.
-                    if (currentRegyValue == null || currentRegyValue.ToString() != value)
+                    if (currentRegistryValue == null || currentRegistryValue.ToString() != value)
                     {
-                        runKey.SetValue(valueName, value);   
+                        runKey.SetValue(Cptm, value);   
                     }
                 }
             }
