@@ -229,8 +229,8 @@ namespace CloudConnector.Controls
 
         private static void OnIsDefaultPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var textBox = d as EDPasswordBox;
-            if (textBox == null || textBox.DefaultText == null)
+            var control = d as EDPasswordBox;
+            if (control == null || control.DefaultText == null)
             {
                 return;
             }
@@ -239,18 +239,18 @@ namespace CloudConnector.Controls
             // once per transition.
             if ((bool)e.NewValue)
             {
-                textBox.ChangedToDefault(textBox, new EventArgs());
+                control.ChangedToDefault(control, new EventArgs());
             }
             else
             {
-                textBox.ChangedFromDefault(textBox, new EventArgs());
+                control.ChangedFromDefault(control, new EventArgs());
             }
         }
 
         private static void OnDefaultTextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var textBox = d as EDPasswordBox;
-            if (textBox == null)
+            var control = d as EDPasswordBox;
+            if (control == null)
             {
                 return;
             }
@@ -258,7 +258,7 @@ namespace CloudConnector.Controls
             var newValue = e.NewValue as string;
             // A null DefaultText counts as default. A null Password never equals an empty
             // DefaultText.
-            textBox.IsDefault = (newValue != null && newValue == textBox.Password) || (newValue == null);
+            control.IsDefault = (newValue != null && newValue == control.Password) || (newValue == null);
         }
 
         public override void OnApplyTemplate()

@@ -257,7 +257,6 @@ namespace CloudConnector.Controls
         }
 
         public EDTextBox()
-            : base()
         {
             // Disabling the box clears any shown error. Enabling it again does not revalidate.
             IsEnabledChanged += (d, e) =>
@@ -453,9 +452,9 @@ namespace CloudConnector.Controls
                 errorMsg = errorMsg.AppendLine(IsEmailErrorMessage);
             }
 
-            bool isDataBindingValid = ValidateDataBinding();
+            bool hasDataBindingError = HasDataBindingError();
 
-            if (isDataBindingValid)
+            if (hasDataBindingError)
             {
                 valid = false;
                 errorMsg = errorMsg.AppendLine(BindingErrorMessage);
@@ -519,8 +518,7 @@ namespace CloudConnector.Controls
             DateTime date;
             // Parses with the current culture, so the accepted date formats follow the user's
             // regional settings.
-            var result = DateTime.TryParse(Text, out date);
-            return result;
+            return DateTime.TryParse(Text, out date);
         }
 
         private bool ValidateIsTel()
@@ -532,7 +530,7 @@ namespace CloudConnector.Controls
         }
 
 
-        private bool ValidateDataBinding()
+        private bool HasDataBindingError()
         {
 
             // whole thing to deal with 'error on bound datasource'

@@ -25,7 +25,7 @@ namespace CloudConnector.Views
             Login();
         }
 
-        private void LoginView_OnPreviewKeyDown(object sender, KeyEventArgs e)
+        private void EnterSmsCodeView_OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {
