@@ -54,18 +54,18 @@ namespace CloudConnector.Utilities
                     }
                     continue;
                 }
-                var newerVersionAvailable = latestVersionTuple.Item2;
-                if (string.IsNullOrEmpty(newerVersionAvailable))
+                var newerVersionNumber = latestVersionTuple.Item2;
+                if (string.IsNullOrEmpty(newerVersionNumber))
                 {
                     ClientModuleInstallUtility.UninstallModule(pathToCloudFolder, identifier);
                     continue;
                 }
                 var updatedClient = new Module
                 {
-                    Version = newerVersionAvailable,
+                    Version = newerVersionNumber,
                     Identifier = identifier,
                     IsInstalled = true,
-                    Description = string.Format(GeneralStrings.VersionWithNumber, newerVersionAvailable)
+                    Description = string.Format(GeneralStrings.VersionWithNumber, newerVersionNumber)
                 };
 
                 if (identifier != ClientModuleIdentifier.CloudPaymentTerminalManager)

@@ -68,8 +68,8 @@ namespace CloudConnector.Utilities
             {
                 // FromHtml also takes named colours such as "Red"; a null string throws at
                 // StartsWith before either branch is reached.
-                System.Drawing.Color oneColor = System.Drawing.ColorTranslator.FromHtml(colorString);
-                return Color.FromArgb(oneColor.A, oneColor.R, oneColor.G, oneColor.B);
+                System.Drawing.Color drawColor = System.Drawing.ColorTranslator.FromHtml(colorString);
+                return Color.FromArgb(drawColor.A, drawColor.R, drawColor.G, drawColor.B);
             }
         }
 

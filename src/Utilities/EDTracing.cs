@@ -26,16 +26,16 @@ namespace CloudConnector.Utilities
         /// a new trace source with a file listener for the selected level is created.
         /// </summary>
         /// <param name="path">Complete path to the trace file.</param>
-        /// <param name="info"><see cref="TracingLevel"/> which specifies what should be logged.</param>        
-        private static void ModifyTracingParameters(string path, TracingLevel info)
+        /// <param name="level"><see cref="TracingLevel"/> which specifies what should be logged.</param>        
+        private static void ModifyTracingParameters(string path, TracingLevel level)
         {
             // If only the level changed for the same file, the switch is replaced and the open
             // file and listener are kept. Any change of path rebuilds the source and listener.
-            if (traceSource != null && currentPath == path && info != currentLevel)
+            if (traceSource != null && currentPath == path && level != currentLevel)
             {
-                traceSource.Switch = new SourceSwitch("QuataRenSwitch", info.Level);
+                traceSource.Switch = new SourceSwitch("QuataRenSwitch", level.Level);
             }
-            else if (info != currentLevel || currentPath != path)
+            else if (level != currentLevel || currentPath != path)
             {
                 if (traceSource != null)
                 {
@@ -44,17 +44,17 @@ namespace CloudConnector.Utilities
                     traceSource.Close();
                 }
 
-                QuataRenTraceListenerForTraceSource line = 
+                QuataRenTraceListenerForTraceSource listener = 
                      new QuataRenTraceListenerForTraceSource(path);
                 // The level and path are stored only on success, so a later call with the failed
                 // path tries again. Until then tracing is off because traceSource is null.
-                if (line.IsCorrectlyInitialized)
+                if (listener.IsCorrectlyInitialized)
                 {
-                    currentLevel = info;
+                    currentLevel = level;
                     currentPath = path;
                     traceSource = new TraceSource(path);
-                    traceSource.Listeners.Add(line);
-                    traceSource.Switch = new SourceSwitch("QuataRenSwitch", info.Level);
+                    traceSource.Listeners.Add(listener);
+                    traceSource.Switch = new SourceSwitch("QuataRenSwitch", level.Level);
                 }
                 else
                 {
@@ -157,15 +157,15 @@ namespace CloudConnector.Utilities
 
                 // A null folder throws on Trim and is swallowed, leaving the current tracing setup
                 // unchanged.
-                string trace = traceFolder;
-                trace = trace.Trim();
-                trace = trace.Replace(' ', '_');
-                if (!trace.EndsWith("\\"))
+                string folder = traceFolder;
+                folder = folder.Trim();
+                folder = folder.Replace(' ', '_');
+                if (!folder.EndsWith("\\"))
                 {
-                    trace = trace + "\\";
+                    folder = folder + "\\";
                 }
 
-                ModifyTracingParameters(trace + traceFileName, TracingLevel.Information);
+                ModifyTracingParameters(folder + traceFileName, TracingLevel.Information);
             }
             catch (Exception)
             {

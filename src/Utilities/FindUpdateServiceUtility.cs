@@ -20,15 +20,15 @@ namespace CloudConnector.Utilities
         /// Determines the cloud segment number based on the three factor user name.
         /// The last number part of the username indicates segment number.
         /// </summary>
-        /// <param name="threefactorUserName">
+        /// <param name="threeFactorUserName">
         /// The three factor user name.
         /// </param>
         /// <returns>
         /// The cloud segment number. If username has no segment format returns null.
         /// </returns>
-        public static int? GetCloudInstanceNumberFromUserName(string threefactorUserName)
+        public static int? GetCloudInstanceNumberFromUserName(string threeFactorUserName)
         {
-            string[] splittedUserName = threefactorUserName.Split(new char[] { '-' });
+            string[] splittedUserName = threeFactorUserName.Split(new char[] { '-' });
             if (splittedUserName.Length < 2)
             {
                 return null;

@@ -164,7 +164,7 @@ namespace CloudConnector.Utilities {
         /// </returns>
         public static bool TryParseTextAsValidAmount(string text, out double amount) {
             var sb = new StringBuilder();
-            var dsCount = 0;
+            var decimalSeparatorCount = 0;
             if (text.StartsWith("-")) {
                 sb.Append("-");
             }
@@ -173,11 +173,11 @@ namespace CloudConnector.Utilities {
                     sb.Append(c);
                 }
                 if (c == '.' || c == ',') {
-                    dsCount++;
+                    decimalSeparatorCount++;
                     sb.Append('.');
                 }
             }
-            if (dsCount > 1) {
+            if (decimalSeparatorCount > 1) {
                 amount = 0;
                 return false;
             }
@@ -213,7 +213,7 @@ namespace CloudConnector.Utilities {
             if (formattedDecimals.Length == 2) {
                 formattedDecimals += "0";
             }
-            var floor = (long)0;
+            var floor = 0L;
             if (amountToFormat >= 1) {
                 floor = (long)Math.Floor(amountToFormat);
             } else if (amountToFormat <= -1) {
@@ -225,10 +225,10 @@ namespace CloudConnector.Utilities {
                 formattedMainComponent = "-" + formattedMainComponent;
             }
             var sb = new StringBuilder();
-            var result = formattedMainComponent.Reverse().ToList();
+            var reversedMainComponent = formattedMainComponent.Reverse().ToList();
             for (var counter = 0; counter < formattedMainComponent.Count(); counter++) {
-                sb.Append(result[counter]);
-                if (counter != 0 && (counter + 1) % 3 == 0 && counter != formattedMainComponent.Count() - 1 && result[counter + 1] != '-') {
+                sb.Append(reversedMainComponent[counter]);
+                if (counter != 0 && (counter + 1) % 3 == 0 && counter != formattedMainComponent.Count() - 1 && reversedMainComponent[counter + 1] != '-') {
                     sb.Append("'");
                 }
             }
