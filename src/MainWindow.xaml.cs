@@ -21,21 +21,21 @@ namespace CloudConnector
 
             if (args.Any(s => s.Equals("StartScheduler", StringComparison.InvariantCultureIgnoreCase)))
             {
-                Guid patientId;
-                Guid.TryParse(args.Last(), out patientId);
+                Guid partnerId;
+                Guid.TryParse(args.Last(), out partnerId);
                 if (LoginAndUpdateClientModules())
                 {
-                    ViewModel.LaunchModule(ClientModuleIdentifier.Scheduler, patientId == Guid.Empty ? string.Empty : string.Format("-p {0}", patientId));
+                    ViewModel.LaunchModule(ClientModuleIdentifier.Scheduler, partnerId == Guid.Empty ? string.Empty : string.Format("-p {0}", partnerId));
                     Close();
                 }
             }
             if (args.Any(s => s.Equals("StartQuataRenY", StringComparison.InvariantCultureIgnoreCase)))
             {
-                Guid patientId;
-                Guid.TryParse(args.Last(), out patientId);
+                Guid partnerId;
+                Guid.TryParse(args.Last(), out partnerId);
                 if (LoginAndUpdateClientModules())
                 {
-                    ViewModel.LaunchModule(ClientModuleIdentifier.QuataRenY, patientId == Guid.Empty ? string.Empty : string.Format("-p {0}", patientId));
+                    ViewModel.LaunchModule(ClientModuleIdentifier.QuataRenY, partnerId == Guid.Empty ? string.Empty : string.Format("-p {0}", partnerId));
                     Close();
                 }
             }
